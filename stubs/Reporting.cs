@@ -65,7 +65,13 @@ namespace Elravo.Reporting.Shared.ViewModels
         protected ReportSettingsViewModel(ReportPluginInfo aInfo)
         {
             Info = aInfo;
+            StoredFilenames.TryGetValue(SettingsId, out mFilename);
         }
+
+        /// <summary>
+        /// The last file name of each report's settings, by settings id, as the host remembers it.
+        /// </summary>
+        public static Dictionary<ulong, string> StoredFilenames { get; } = new Dictionary<ulong, string>();
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -88,6 +94,7 @@ namespace Elravo.Reporting.Shared.ViewModels
             set
             {
                 mFilename = value;
+                StoredFilenames[SettingsId] = value;
                 FilenameError = ValidateFileName(value);
                 RaisePropertyChanged("Filename");
             }
