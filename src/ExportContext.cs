@@ -888,13 +888,14 @@ namespace Elravo.Reporting.XmlContentExport
 		#region Reference
 
 		/// <summary>
-		/// True only for a non-zero id whose model resolves; used as the count predicate, so
-		/// unresolved references are not counted.
+		/// True for a zero id, which is written as an empty reference, and for a non-zero id whose
+		/// model resolves; used as the count predicate, so unresolved references, which write
+		/// nothing, are not counted.
 		/// </summary>
 		public bool CheckModelDependency(ModelDependency aDependency)
 		{
 			if (aDependency.CurrentModel.Id == 0)
-				return false;
+				return true;
 
 			var reference = aDependency.CurrentModel.Model;
 			return reference != null;
@@ -922,18 +923,18 @@ namespace Elravo.Reporting.XmlContentExport
 				{
 					if (id != ModelDependencyHelper.sNonExistingReferenceGuid)
 					{
-						AddSoftError(string.Format("Property '{0}' of object '{1}' has broken reference to {2}!", aName, dependencyParentId.GetFormattedLongId(), aDependency.CurrentModel.Id.GetFormattedLongId()));
+						AddSoftError("Property '{0}' of object '{1}' has broken reference to {2}!", aName, dependencyParentId.GetFormattedLongId(), aDependency.CurrentModel.Id.GetFormattedLongId());
 					}
 					else
 					{
-						AddSoftError(string.Format("Property '{0}' of Object '{1}' refers to a not created entity!", aName, dependencyParentId.GetFormattedLongId()));
+						AddSoftError("Property '{0}' of Object '{1}' refers to a not created entity!", aName, dependencyParentId.GetFormattedLongId());
 					}
 				}
 				else
 				{
 					if (!aDependency.IsCurrentModelValid)
 					{
-						AddSoftError(string.Format("Property '{0}' of object '{1}' references model '{2}' ({3}) which is not satisfying all of its constraints!", aName, dependencyParentId.GetFormattedLongId(), aDependency.CurrentModel.Id.GetFormattedLongId(), aDependency.CurrentModel.BaseModel.GetDisplayName()));
+						AddSoftError("Property '{0}' of object '{1}' references model '{2}' ({3}) which is not satisfying all of its constraints!", aName, dependencyParentId.GetFormattedLongId(), aDependency.CurrentModel.Id.GetFormattedLongId(), aDependency.CurrentModel.BaseModel.GetDisplayName());
 					}
 
 					WriteNamedIdReference(aName, aDependency.CurrentModel.Id, aNameAsElementName);
@@ -974,12 +975,11 @@ namespace Elravo.Reporting.XmlContentExport
 					if (!aDependency.IsCurrentModelValid)
 					{
 						AddSoftError(
-							string.Format(
 								"Model dependency {0} (parent: {1}) references model {2} ({3}) which is not satisfying all of its constraints!",
 								((BaseModel) aDependency).Id.GetFormattedLongId(),
 								dependencyParentId.GetFormattedLongId(),
 								aDependency.CurrentModel.Id.GetFormattedLongId(),
-								aDependency.CurrentModel.BaseModel.GetDisplayName()));
+								aDependency.CurrentModel.BaseModel.GetDisplayName());
 					}
 
 					WriteNamedIdReference("Reference", aDependency.CurrentModel.Id, true);

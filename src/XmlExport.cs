@@ -451,15 +451,15 @@ namespace Elravo.Reporting.XmlContentExport
 
         private void AddLogEntry(string aFormat, LogEntryType aType, params object[] aParams)
         {
-            // Without Progress nothing is logged. Otherwise the id is localized with the
-            // parameters, formatted and reported.
+            // Without Progress nothing is logged. Otherwise the id is localized and formatted
+            // with the parameters, and reported.
             if (Progress == null)
                 return;
 
             var lManifest = ApplicationManifest.Instance;
 
             var lText = lManifest.TextRepository.LocalizeString(aFormat, aParams);
-            var lMessage = String.Format(lText, aParams);
+            var lMessage = lText;
             Progress.ReportProgress(lMessage, true, aType);
         }
 
@@ -621,11 +621,10 @@ namespace Elravo.Reporting.XmlContentExport
             }
             var lConverter = ConverterRegistration.Instance.GetConverter(aModel.GetType());
             var isExportable = (lConverter != null);
-            // Applies the same converter and hierarchy checks as PreConversion to step the cursor
-            // back up.
-            if (isExportable && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName))
+            // Applies the same converter and hierarchy checks as PreConversion, and steps the cursor
+            // back up only from the node that PreConversion added for this model.
+            if (isExportable && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName) && mCurrentNode.Object == aModel)
             {
-                // At the root this stays on the root, because the root is its own parent.
                 mCurrentNode = mCurrentNode.Parent;
             }
             return false; // no early out

@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Elravo.ModelFramework;
+using Elravo.Models.General.ModelCustomization;
 using Elravo.Models.Tools;
 using Elravo.Utils.Manifests;
 using Xunit;
@@ -115,6 +116,25 @@ namespace Elravo.Reporting.XmlContentExport.Tests
             Assert.Contains("has broken reference", lContext.Errors[0].Text);
             Assert.Contains("refers to a not created entity", lContext.Errors[1].Text);
             Assert.Equal(new[] { "None" }, Saved(lContext).Elements().Select(aElement => aElement.Name.LocalName));
+        }
+
+        [Fact]
+        public void BracesInNamesAreKeptInDependencyErrors()
+        {
+            var lParent = new BusinessModel();
+            var lTarget = new BusinessModel { TechnicalName = "a{b}" };
+            var lStrip = new ReferenceStripTraitValueModelDependencyCollection();
+            lStrip.ModelDependencies.Add(new ModelDependency(lParent, lTarget.Id, typeof(HierarchicalModel)));
+            var lContext = new ExportContext();
+            lContext.Begin("Root");
+            lContext.WriteNamedModelDependency(new ModelDependency(lParent, ModelDependencyHelper.sNonExistingReferenceGuid), "P{0}");
+            lContext.WriteNamedModelDependency(new ModelDependency(lParent, lTarget.Id, typeof(HierarchicalModel)), "Invalid");
+            lContext.WriteReferenceStripTraitValueModelDependencyCollection("Strip", lStrip);
+            lContext.End();
+
+            Assert.Contains("Property 'P{0}'", lContext.Errors[0].Text);
+            Assert.All(lContext.Errors.Skip(1), aError => Assert.Contains("(a{b})", aError.Text));
+            Assert.Equal(3, lContext.Errors.Count);
         }
 
         [Fact]

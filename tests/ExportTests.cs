@@ -166,8 +166,23 @@ namespace Elravo.Reporting.XmlContentExport.Tests
             Assert.Equal("[Error] Unexpected error: Processing error, neither filename nor stream are set to write data to", lProgress.Lines.Last());
             Assert.Equal(lLogged + 1, ApplicationManifest.GetLogger().Entries.Count);
 
+            var lUnwritable = Path.Combine(Path.GetTempPath(), "missing{draft}", "export.xml");
+            Assert.False(new XmlExport(lProject) { FileName = lUnwritable, Settings = new XmlReportSettingsModel(), Progress = lProgress }.Execute());
+            Assert.Contains("missing{draft}", lProgress.Lines.Last());
+
             ApplicationManifest.Instance.IsInteractive = false;
             Assert.Throws<ArgumentException>(() => new XmlExport(lProject) { Settings = new XmlReportSettingsModel() }.Execute());
+        }
+
+        [Fact]
+        public void AModelReachedAgainThroughChildrenLeavesLaterModelsUnderTheirParent()
+        {
+            var lProject = new ProjectRoot();
+            var lShared = lProject.AddChild(new Folder()).AddChild(new Folder());
+            lProject.AddChild(new Folder()).Children.Add(lShared);
+            var lLast = lProject.AddChild(new Folder());
+
+            Assert.Contains(Id(lLast), ChildRefs(Export(lProject).Element("Hierarchy"), lProject));
         }
 
         [Fact]
