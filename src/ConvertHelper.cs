@@ -38,8 +38,7 @@ namespace Elravo.Reporting.XmlContentExport
             // ArgumentException, so any unknown id yields an empty string instead of an exception.
             try
             {
-                var lLcid = CultureInfo.GetCultureInfo(aLCID);
-                return lLcid.Name;
+                return CultureInfo.GetCultureInfo(aLCID).Name;
             }
             catch (System.ArgumentNullException)
             {
@@ -79,17 +78,17 @@ namespace Elravo.Reporting.XmlContentExport
         /// </summary>
         public static LanguageTextsDictionary GetLanguageTextsDictionary(BusinessModel aModel, string aPropertyName)
         {
-            LanguageTextsDictionary lis = null;
-            var tagmodel = aModel as IModelWithLocalizedStrings;
-            if (tagmodel != null)
+            LanguageTextsDictionary lLangTextDict = null;
+            var lLocalizedModel = aModel as IModelWithLocalizedStrings;
+            if (lLocalizedModel != null)
             {
-                var multi = tagmodel.GetPropertyValue(aPropertyName);
-                if (multi != null && multi.HasStrings)
+                var lText = lLocalizedModel.GetPropertyValue(aPropertyName);
+                if (lText != null && lText.HasStrings)
                 {
-                    lis = multi.Strings;
+                    lLangTextDict = lText.Strings;
                 }
             }
-            return lis;
+            return lLangTextDict;
         }
 
         public static string GetFullQualifiedTechnicalName(TraitOverride aTrait)
