@@ -19,7 +19,6 @@ using Elravo.Models.Notes.Tools;
 using Elravo.Models.Scripting;
 using Elravo.Models.Worlds;
 using Elravo.Models.Worlds.Tools;
-using ModelRegistry = Elravo.ModelFramework.ModelRepository;
 using Elravo.ModelFramework;
 using Elravo.Reporting.Shared;
 using Elravo.Reporting.XmlContentExport.Aggregators;
@@ -248,7 +247,7 @@ namespace Elravo.Reporting.XmlContentExport
                 {
                     foreach (var lModelRef in lModelRefs)
                     {
-                        var lObj = ModelRegistry.Instance.GetModel(lModelRef);
+                        var lObj = ModelRepository.Instance.GetModel(lModelRef);
                         if (lObj != null)
                         {
                             aCallback(lExporter, lObj);
@@ -365,10 +364,10 @@ namespace Elravo.Reporting.XmlContentExport
 
             // Sorts a copy, so the node's own Children list keeps its order. Every child object
             // must implement IWorldsItem for the cast in the comparison to succeed.
-            var children = aRootElement.Children.ToList();
-            children.Sort((left, right) => LocationHelper.CompareLocationItemsZIndex((IWorldsItem)left.Object, (IWorldsItem)right.Object));
+            var lChildren = aRootElement.Children.ToList();
+            lChildren.Sort((aLeft, aRight) => LocationHelper.CompareLocationItemsZIndex((IWorldsItem)aLeft.Object, (IWorldsItem)aRight.Object));
 
-            foreach (var lChildElement in children)
+            foreach (var lChildElement in lChildren)
             {
                 WriteLocationHierarchy(lChildElement);
             }
@@ -459,8 +458,7 @@ namespace Elravo.Reporting.XmlContentExport
             var lManifest = ApplicationManifest.Instance;
 
             var lText = lManifest.TextRepository.LocalizeString(aFormat, aParams);
-            var lMessage = lText;
-            Progress.ReportProgress(lMessage, true, aType);
+            Progress.ReportProgress(lText, true, aType);
         }
 
         [Conditional("DEBUG")]
@@ -540,9 +538,9 @@ namespace Elravo.Reporting.XmlContentExport
 
             // Basic traits are added under the root even when the traversal never reached them,
             // and ones already registered are ignored.
-            foreach (var traitRef in TraitManager.Instance.BasicTraitsReferences)
+            foreach (var lTraitRef in TraitManager.Instance.BasicTraitsReferences)
             {
-                RegisterAdditionalObject(traitRef.Model);
+                RegisterAdditionalObject(lTraitRef.Model);
             }
 
 
@@ -557,18 +555,18 @@ namespace Elravo.Reporting.XmlContentExport
         private bool CheckComplexity()
         {
             // Gathers every registered id across all types for the estimate.
-            List<ulong> l = new List<ulong>();
-            foreach (var kvp in TypeDictionary)
+            List<ulong> lIds = new List<ulong>();
+            foreach (var lTypeIds in TypeDictionary)
             {
-                l.AddRange(kvp.Value);
+                lIds.AddRange(lTypeIds.Value);
             }
-            var complexity = QueryTools.EstimateComplexity(l, true, null);
+            var lComplexity = QueryTools.EstimateComplexity(lIds, true, null);
             // Only complexity above Intermediate prompts the user, and any answer other than No
             // continues the export.
-            if (complexity > QueryTools.Complexity.Intermediate)
+            if (lComplexity > QueryTools.Complexity.Intermediate)
             {
-                MessageBoxResult result = MessageBoxEx.Show(ApplicationManifest.Instance.TextRepository.LocalizeStringNoFormat("Elravo.Editor.Export.Common.QueriesTooComplex.Text"), null, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
-                return result != MessageBoxResult.No;
+                MessageBoxResult lResult = MessageBoxEx.Show(ApplicationManifest.Instance.TextRepository.LocalizeStringNoFormat("Elravo.Editor.Export.Common.QueriesTooComplex.Text"), null, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
+                return lResult != MessageBoxResult.No;
             }
             return true;
         }
@@ -590,10 +588,9 @@ namespace Elravo.Reporting.XmlContentExport
                 return false;
             }
             var lConverter = ConverterRegistration.Instance.GetConverter(aModel.GetType());
-            var isExportable = (lConverter != null);
             // A node is added only for an exportable converter, a hierarchy path and a first
             // registration. The cursor then moves into that node, so later models nest beneath it.
-            if (isExportable && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName) && RegisterObject(aModel))
+            if (lConverter != null && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName) && RegisterObject(aModel))
             {
                 mCurrentNode = mCurrentNode.NewChild(aModel);
                 // Children of a global variables folder are registered and attached as leaves
@@ -620,10 +617,9 @@ namespace Elravo.Reporting.XmlContentExport
                 return false;
             }
             var lConverter = ConverterRegistration.Instance.GetConverter(aModel.GetType());
-            var isExportable = (lConverter != null);
             // Applies the same converter and hierarchy checks as PreConversion, and steps the cursor
             // back up only from the node that PreConversion added for this model.
-            if (isExportable && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName) && mCurrentNode.Object == aModel)
+            if (lConverter != null && lConverter.IsExportable && IsHierarchyObject(aModel, aPropertyName) && mCurrentNode.Object == aModel)
             {
                 mCurrentNode = mCurrentNode.Parent;
             }
