@@ -211,12 +211,10 @@ namespace Elravo.Reporting.XmlContentExport
 		/// </summary>
 		public void AddError(ExportErrorSeverity aSeverity, string aError, params object[] aParams)
 		{
-			var error = string.Format(aError, aParams);
-
 			Errors.Add(new ExportError
 			{
 				Severity = aSeverity,
-				Text = error,
+				Text = string.Format(aError, aParams),
 			});
 		}
 
@@ -243,7 +241,7 @@ namespace Elravo.Reporting.XmlContentExport
 				throw new InvalidOperationException(string.Format("Can't create element \"{0}\" while attribute \"{1}\" is still open!", aName, mActiveAttribute));
 
 			if (!mCanCreateChild)
-				throw new InvalidOperationException(string.Format("Can't create child because value has been set."));
+				throw new InvalidOperationException("Can't create child because value has been set.");
 
 			// This must run before the cursor moves; otherwise attributes meant for the current
 			// element would be flushed onto the new child.
@@ -474,7 +472,7 @@ namespace Elravo.Reporting.XmlContentExport
 		/// Writes "#RRGGBB", or "#AARRGGBB" with alpha first when aWithAlpha is set. For example,
 		/// R=255, G=128, B=0, A=128 gives "#FF8000", or "#80FF8000" with alpha.
 		/// </summary>
-		public void AddProperty(string aPopertyName, Color aColor, bool aWithAlpha = false)
+		public void AddProperty(string aPropertyName, Color aColor, bool aWithAlpha = false)
 		{
 			var nativeColor = aColor.NativeColor;
 			string rgb = string.Format("{0:X2}{1:X2}{2:X2}", nativeColor.R, nativeColor.G, nativeColor.B);
@@ -483,7 +481,7 @@ namespace Elravo.Reporting.XmlContentExport
 			{
 				rgb = string.Format("{0:X2}{1}", nativeColor.A, rgb);
 			}
-			AddProperty(aPopertyName, "#" + rgb);
+			AddProperty(aPropertyName, "#" + rgb);
 		}
 
 		public void AddIdProperty(ulong aPropertyValue)
@@ -534,9 +532,7 @@ namespace Elravo.Reporting.XmlContentExport
 		/// </summary>
 		public bool NeedsRaw(string aValue)
 		{
-			var result = !string.IsNullOrEmpty(aValue) && aValue.IndexOfAny(EscapedCharacters) >= 0;
-
-			return result;
+			return !string.IsNullOrEmpty(aValue) && aValue.IndexOfAny(EscapedCharacters) >= 0;
 		}
 
 		#region Primitives
@@ -897,8 +893,7 @@ namespace Elravo.Reporting.XmlContentExport
 			if (aDependency.CurrentModel.Id == 0)
 				return true;
 
-			var reference = aDependency.CurrentModel.Model;
-			return reference != null;
+			return aDependency.CurrentModel.Model != null;
 		}
 
 		/// <summary>
@@ -916,7 +911,7 @@ namespace Elravo.Reporting.XmlContentExport
 			else
 			{
 				// The parent id, or 0 when there is no parent, is used only in the error messages.
-				var dependencyParentId = (ulong)(aDependency.Parent != null ? aDependency.Parent.Id : 0);
+				var dependencyParentId = aDependency.Parent != null ? aDependency.Parent.Id : 0;
 				var reference = aDependency.CurrentModel.Model;
 				var id = aDependency.CurrentModel.Id;
 				if (reference == null || id == ModelDependencyHelper.sNonExistingReferenceGuid)
@@ -959,7 +954,7 @@ namespace Elravo.Reporting.XmlContentExport
 			}
 			else
 			{
-				var dependencyParentId = (ulong) (aDependency.Parent != null ? aDependency.Parent.Id : 0);
+				var dependencyParentId = aDependency.Parent != null ? aDependency.Parent.Id : 0;
 				var reference = aDependency.CurrentModel.Model;
 				if (reference == null)
 				{
@@ -1106,15 +1101,15 @@ namespace Elravo.Reporting.XmlContentExport
 		/// Applies the matrix first and then the offset, replacing each point in place. For
 		/// example, with the identity matrix and offset (10, 5), point (1, 2) becomes (11, 7).
 		/// </summary>
-		public void TransformPoints(ref List<Point> aPoints, Matrix matrix, double aOffsetX, double aOffsetY)
+		public void TransformPoints(ref List<Point> aPoints, Matrix aMatrix, double aOffsetX, double aOffsetY)
 		{
 			for (int i = 0; i < aPoints.Count; ++i)
 			{
-				var transformedPoints = matrix.Transform(aPoints[i]);
+				var lTransformedPoint = aMatrix.Transform(aPoints[i]);
 				// Point is a value type, so Offset changes only this local copy; the assignment
 				// below stores it back into the list.
-				transformedPoints.Offset(aOffsetX, aOffsetY);
-				aPoints[i] = transformedPoints;
+				lTransformedPoint.Offset(aOffsetX, aOffsetY);
+				aPoints[i] = lTransformedPoint;
 			}
 		}
 
@@ -1188,7 +1183,7 @@ namespace Elravo.Reporting.XmlContentExport
 			var shape = aModel as ICShape;
 			if (shape != null)
 			{
-				var bounds = LocationHelper.CalcTransformedBoundingBox(aModel as ICShape);
+				var bounds = LocationHelper.CalcTransformedBoundingBox(shape);
 			    WriteRect("Bounds", bounds);
 			}
 
@@ -1449,13 +1444,13 @@ namespace Elravo.Reporting.XmlContentExport
 				}
 			}
 
-			var pos = aModel as ICShape;
+			var shape = aModel as ICShape;
 			var diagramItem = aModel as DiagramItem;
-			if (pos != null && diagramItem != null)
+			if (shape != null && diagramItem != null)
 			{
 				Begin("DisplayNamePosition");
-				AddProperty("X", pos.PivotX + diagramItem.Position.X);
-				AddProperty("Y", pos.PivotY + diagramItem.Position.Y);
+				AddProperty("X", shape.PivotX + diagramItem.Position.X);
+				AddProperty("Y", shape.PivotY + diagramItem.Position.Y);
 				End();
 			}
 		}
@@ -1468,13 +1463,13 @@ namespace Elravo.Reporting.XmlContentExport
 		/// </summary>
 		public ModelTypeRegistry.TypeInfo GetTypeInfo(TraitOverride aTrait)
 		{
-			ModelTypeRegistry.TypeInfo FeatureInfo;
-			if (mFeatureTypeInfos.TryGetValue(aTrait.Id, out FeatureInfo))
-				return FeatureInfo;
+			ModelTypeRegistry.TypeInfo lTypeInfo;
+			if (mFeatureTypeInfos.TryGetValue(aTrait.Id, out lTypeInfo))
+				return lTypeInfo;
 
-			FeatureInfo = ModelTypeRegistry.DetectTraitDataType(aTrait);
-			mFeatureTypeInfos[aTrait.Id] = FeatureInfo;
-			return FeatureInfo;
+			lTypeInfo = ModelTypeRegistry.DetectTraitDataType(aTrait);
+			mFeatureTypeInfos[aTrait.Id] = lTypeInfo;
+			return lTypeInfo;
 		}
 	}
 }
